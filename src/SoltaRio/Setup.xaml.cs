@@ -8,6 +8,7 @@ using System.Security.Cryptography.Pkcs;
 using System.Text;
 using System.Linq;
 using CERTENROLLLib;
+using X509KeyUsageFlags = CERTENROLLLib.X509KeyUsageFlags;
 using System.Net.Http;
 using System.Net;
 using System.Windows.Input;

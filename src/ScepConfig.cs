@@ -24,6 +24,7 @@ public class ScepConfig
         scepUri = scepConfig.scepUri;
         scepChallenge = scepConfig.scepChallenge;
         scepCertSubject = scepConfig.scepCertSubject;
+        enrollmentType = scepConfig.enrollmentType;
     }
     public ScepConfig(string Uri, string Challenge, string CertSubject)
     {

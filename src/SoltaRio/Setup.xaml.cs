@@ -240,7 +240,7 @@ namespace SoltaRio
                 InfoMsg.Visibility = System.Windows.Visibility.Hidden;
                 Spinner.Visibility = System.Windows.Visibility.Hidden;
                 ErrMsgBox.Visibility = System.Windows.Visibility.Visible;
-                return null;
+                throw;
             }
         }
 
@@ -293,7 +293,7 @@ namespace SoltaRio
                 InfoMsg.Visibility = System.Windows.Visibility.Hidden;
                 Spinner.Visibility = System.Windows.Visibility.Hidden;
                 ErrMsgBox.Visibility = System.Windows.Visibility.Visible;
-                return null;
+                throw;
             }
         }
 
@@ -338,6 +338,10 @@ namespace SoltaRio
 
             // 2. Verify the PKCS#7 signature
             pkcsResponse.CheckSignature(_caCertChain, true);
+
+            // 3. Only a certificate from GetCACert may sign the response
+            if (pkcsResponse.SignerInfos.Cast<SignerInfo>().Any(si => si.Certificate != null && _caCertChain.Find(X509FindType.FindByThumbprint, si.Certificate.Thumbprint, false).Count == 0))
+                throw new CryptographicException("Die Antwort des SCEP Servers ist nicht von der CA signiert.");
 
             // 4. Extract SCEP pkiStatus information from the PKCS#7 signed authenticated attributes
             var authenticatedAttConjunct = pkcsResponse.SignerInfos.Cast<SignerInfo>().SelectMany(si => si.SignedAttributes.Cast<CryptographicAttributeObject>());
@@ -404,7 +408,7 @@ namespace SoltaRio
                     break;
             }
             // pkiMessageData
-            if (failInfoMessage != null)
+            if (!pkiStatus.Equals("0"))
                 return null;
 
             EnvelopedCms enveloped = new EnvelopedCms();

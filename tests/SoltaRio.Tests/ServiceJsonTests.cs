@@ -29,6 +29,8 @@ namespace SoltaRio.Tests
             Assert.Equal("geheim", config.scepChallenge);
             Assert.Equal("CN=Max Muster", config.scepCertSubject);
             Assert.Equal("Recover", config.enrollmentType);
+            // A copy keeps enrollmentType, which Finish reads
+            Assert.Equal("Recover", new ScepConfig(config).enrollmentType);
 
             Assert.Throws<SerializationException>(() => Read<ScepConfig>("{\"scepUri\":\"https://scep.example/scep\"," +
                 "\"scepChallenge\":\"geheim\",\"scepCertSubject\":\"CN=Max Muster\"}"));

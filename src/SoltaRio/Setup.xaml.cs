@@ -179,7 +179,7 @@ namespace SoltaRio
             CX509Enrollment objEnroll = new CX509Enrollment();
             CObjectIds objObjectIds = new CObjectIds();
             CObjectId clientAuthOid = new CObjectId();
-            CObjectId strongAutheticationOid = new CObjectId();
+            CObjectId challengePasswordOid = new CObjectId();
             CX509ExtensionKeyUsage pX509ExtKeyUsage = new CX509ExtensionKeyUsage();
             CX509ExtensionEnhancedKeyUsage pX509ExtEKeyUsage = new CX509ExtensionEnhancedKeyUsage();
 
@@ -211,12 +211,12 @@ namespace SoltaRio
                 pX509ExtEKeyUsage.InitializeEncode(objObjectIds);
                 objPkcs10.X509Extensions.Add((CX509Extension)pX509ExtEKeyUsage);
 
-                byte[] utf8EncodedStringInBytes = Encoding.ASCII.GetBytes(_scepConfig.scepChallenge);
+                byte[] challengeBytes = Encoding.ASCII.GetBytes(_scepConfig.scepChallenge);
 
-                strongAutheticationOid.InitializeFromValue("1.2.840.113549.1.9.7");
+                challengePasswordOid.InitializeFromValue("1.2.840.113549.1.9.7");
 
                 CX509Attribute objAttribute = new CX509Attribute();
-                objAttribute.Initialize(strongAutheticationOid, EncodingType.XCN_CRYPT_STRING_HEX, "13 " + _scepConfig.scepChallenge.Length.ToString("X") + " " + BitConverter.ToString(utf8EncodedStringInBytes).Replace("-", " "));
+                objAttribute.Initialize(challengePasswordOid, EncodingType.XCN_CRYPT_STRING_HEX, "13 " + _scepConfig.scepChallenge.Length.ToString("X") + " " + BitConverter.ToString(challengeBytes).Replace("-", " "));
 
                 // add attribute to attribute list
                 CX509Attributes objAttributes = new CX509Attributes();
@@ -297,10 +297,10 @@ namespace SoltaRio
             }
         }
 
-        private byte[] createSignedDataPkcs7(byte[] encryptedMessageData, X509Certificate2 localPrivateKey)
+        private byte[] createSignedDataPkcs7(byte[] encryptedMessageData, X509Certificate2 signerCert)
         {
             // Create a new instance of the CmsSigner
-            CmsSigner objSigner = new CmsSigner(localPrivateKey)
+            CmsSigner objSigner = new CmsSigner(signerCert)
             {
                 DigestAlgorithm = new Oid(Oids.Pkcs.MD5, "digestAlorithm")
             };
@@ -312,7 +312,7 @@ namespace SoltaRio
 
             // Add transaction id as one of the SignedAttributes collection
             SHA512 sha = new SHA512Managed();
-            string transactionId = Convert.ToBase64String(sha.ComputeHash(localPrivateKey.GetPublicKey()));
+            string transactionId = Convert.ToBase64String(sha.ComputeHash(signerCert.GetPublicKey()));
 
             Pkcs9AttributeObject transactionMessage = new Pkcs9AttributeObject(Oids.Scep.TransactionId, DerEncoding.EncodePrintableString(transactionId));
             objSigner.SignedAttributes.Add(transactionMessage);
@@ -344,8 +344,8 @@ namespace SoltaRio
                 throw new CryptographicException("Die Antwort des SCEP Servers ist nicht von der CA signiert.");
 
             // 4. Extract SCEP pkiStatus information from the PKCS#7 signed authenticated attributes
-            var authenticatedAttConjunct = pkcsResponse.SignerInfos.Cast<SignerInfo>().SelectMany(si => si.SignedAttributes.Cast<CryptographicAttributeObject>());
-            var pkiStatusMessage = authenticatedAttConjunct.Single(att => att.Oid.Value.Equals(Oids.Scep.PkiStatus));
+            var authenticatedAttributes = pkcsResponse.SignerInfos.Cast<SignerInfo>().SelectMany(si => si.SignedAttributes.Cast<CryptographicAttributeObject>());
+            var pkiStatusMessage = authenticatedAttributes.Single(att => att.Oid.Value.Equals(Oids.Scep.PkiStatus));
 
             string pkiStatus = DerEncoding.DecodePrintableString(pkiStatusMessage.Values[0].RawData);
             switch (pkiStatus)
@@ -358,7 +358,7 @@ namespace SoltaRio
 
                 case "2":
                     ErrMsgBox.Text = "FAILURE (2) -- request rejected";
-                    failInfoMessage = authenticatedAttConjunct.Single(att => att.Oid.Value.Equals(Oids.Scep.FailInfo)).Values[0];
+                    failInfoMessage = authenticatedAttributes.Single(att => att.Oid.Value.Equals(Oids.Scep.FailInfo)).Values[0];
                     if (failInfoMessage != null)
                     {
                         // https://tools.ietf.org/html/draft-nourse-scep-06

@@ -86,7 +86,7 @@ namespace SoltaRio
                 InfoMsg.Visibility = System.Windows.Visibility.Visible;
                 Spinner.Visibility = System.Windows.Visibility.Visible;
 
-                // 6. Send the message to the server
+                // Send the message to the server
                 using (HttpClient client = new HttpClient())
                 {
                     HttpResponseMessage response = await client.GetAsync(_scepConfig.scepUri + "?operation=PKIOperation&message=" + getCertMessage);
@@ -98,7 +98,7 @@ namespace SoltaRio
                     }
                 }
 
-                // 10. Verify the response
+                // Verify the response
                 X509Certificate2Collection dummyCertCollection = new X509Certificate2Collection(signerCert);
                 string myCert = parseScepResponse(scepResponse, dummyCertCollection);
 
@@ -332,18 +332,18 @@ namespace SoltaRio
         {
             AsnEncodedData failInfoMessage = null;
 
-            // 1. decode the response into PKCS#7 data
+            // Decode the response into PKCS#7 data
             SignedCms pkcsResponse = new SignedCms();
             pkcsResponse.Decode(data);
 
-            // 2. Verify the PKCS#7 signature
+            // Verify the PKCS#7 signature
             pkcsResponse.CheckSignature(_caCertChain, true);
 
-            // 3. Only a certificate from GetCACert may sign the response
+            // Only a certificate from GetCACert may sign the response
             if (pkcsResponse.SignerInfos.Cast<SignerInfo>().Any(si => si.Certificate != null && _caCertChain.Find(X509FindType.FindByThumbprint, si.Certificate.Thumbprint, false).Count == 0))
                 throw new CryptographicException("Die Antwort des SCEP Servers ist nicht von der CA signiert.");
 
-            // 4. Extract SCEP pkiStatus information from the PKCS#7 signed authenticated attributes
+            // Extract SCEP pkiStatus information from the PKCS#7 signed authenticated attributes
             var authenticatedAttributes = pkcsResponse.SignerInfos.Cast<SignerInfo>().SelectMany(si => si.SignedAttributes.Cast<CryptographicAttributeObject>());
             var pkiStatusMessage = authenticatedAttributes.Single(att => att.Oid.Value.Equals(Oids.Scep.PkiStatus));
 

@@ -21,7 +21,7 @@ namespace SoltaRio
         {
             InitializeComponent();
             _scepConfig = scepConfig;
-            if ((_scepConfig.enrollmentType.Equals("Recover")))
+            if (_scepConfig.enrollmentType.Equals("Recover"))
             {
                 FinishMsg.Visibility = Visibility.Hidden;
                 RenewMsg.Visibility = Visibility.Visible;

@@ -203,7 +203,7 @@ namespace SoltaRio
                 objDN.Encode(_scepConfig.scepCertSubject, X500NameFlags.XCN_CERT_NAME_STR_NONE);
                 objPkcs10.Subject = objDN;
 
-                pX509ExtKeyUsage.InitializeEncode((X509KeyUsageFlags.XCN_CERT_DIGITAL_SIGNATURE_KEY_USAGE | X509KeyUsageFlags.XCN_CERT_KEY_ENCIPHERMENT_KEY_USAGE));
+                pX509ExtKeyUsage.InitializeEncode(X509KeyUsageFlags.XCN_CERT_DIGITAL_SIGNATURE_KEY_USAGE | X509KeyUsageFlags.XCN_CERT_KEY_ENCIPHERMENT_KEY_USAGE);
                 objPkcs10.X509Extensions.Add((CX509Extension)pX509ExtKeyUsage);
 
                 clientAuthOid.InitializeFromValue("1.3.6.1.5.5.7.3.2");
@@ -228,9 +228,7 @@ namespace SoltaRio
                 objPkcs10.CryptAttributes.Add(objAttr);
 
                 objEnroll.InitializeFromRequest(objPkcs10);
-                string pkcs10Base = objEnroll.CreateRequest(EncodingType.XCN_CRYPT_STRING_BASE64);
-
-                return pkcs10Base;
+                return objEnroll.CreateRequest(EncodingType.XCN_CRYPT_STRING_BASE64);
             }
             catch (Exception ex)
             {
